@@ -7,7 +7,6 @@
  * pointer crosses a saved-user row.
  */
 using System;
-using Windows.UI.Input;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
@@ -188,6 +187,11 @@ namespace SeldaLor.Models
         private string _icon;
         private string _type;
         private string _path;
+        private string _id;
+        private bool _isMobileProvider;
+        private bool _isUsed;
+        private double _width;
+        private double _height;
 
         public string Title
         {
@@ -239,6 +243,66 @@ namespace SeldaLor.Models
             set
             {
                 this.SetProperty(ref this._path, value);
+            }
+        }
+
+        public string Id
+        {
+            get
+            {
+                return this._id;
+            }
+            set
+            {
+                this.SetProperty(ref this._id, value);
+            }
+        }
+
+        public bool IsMobileProvider
+        {
+            get
+            {
+                return this._isMobileProvider;
+            }
+            set
+            {
+                this.SetProperty(ref this._isMobileProvider, value);
+            }
+        }
+
+        public bool IsUsed
+        {
+            get
+            {
+                return this._isUsed;
+            }
+            set
+            {
+                this.SetProperty(ref this._isUsed, value);
+            }
+        }
+
+        public double Width
+        {
+            get
+            {
+                return this._width;
+            }
+            set
+            {
+                this.SetProperty(ref this._width, value);
+            }
+        }
+
+        public double Height
+        {
+            get
+            {
+                return this._height;
+            }
+            set
+            {
+                this.SetProperty(ref this._height, value);
             }
         }
     }
