@@ -1,0 +1,1 @@
+global using DefaultResult = SeldaLor.Services.Core.Common.Result;
