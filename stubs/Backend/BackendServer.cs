@@ -15,6 +15,7 @@ using System.Text;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 
 namespace SeldaLor.Backend
 {
@@ -47,7 +48,9 @@ namespace SeldaLor.Backend
 
         public static WebApplication Build(string[] args)
         {
-            var app = WebApplication.CreateBuilder(args).Build();
+            var builder = WebApplication.CreateBuilder(args);
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            var app = builder.Build();
             var keys = (app.Configuration["AppKeys"] ?? "sample-app-key").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             app.MapPost("/{**path}", async (HttpContext context, string path) =>
             {

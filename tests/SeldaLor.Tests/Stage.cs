@@ -32,7 +32,7 @@ namespace SeldaLor.Tests
         private static async Task PrepareAsync()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
-            var backend = BackendServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            var backend = BackendServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
             await backend.StartAsync();
             Environment.SetEnvironmentVariable("HTTP_PROXY", backend.Urls.First());
 
