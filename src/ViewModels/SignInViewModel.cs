@@ -2,14 +2,13 @@
  * Everything the sign-in page binds. The page's pivots are, by index: sign in, saved accounts,
  * sign up, guest, bind e-mail, bind phone and mobile sign-in. A successful sign-in of any kind
  * saves the account, completes the TaskCompletionSource the page was navigated to with, and shows
- * the saved-accounts pivot, where Continue goes back to the game and the bind links show while the
- * account has neither phone nor e-mail. Backend calls run through Run, which keeps the loading
+ * the saved-accounts pivot, where Continue signs the chosen account in and goes back to the game,
+ * and the bind links show while the account has neither phone nor e-mail. Backend calls run through Run, which keeps the loading
  * flag and Pending, and turn a refusal into the error tip.
  */
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -43,9 +42,8 @@ namespace SeldaLor.ViewModels
         private static readonly (UserInputType Type, Regex Pattern)[] InputPatterns =
         {
             (UserInputType.Account, new Regex(@"^[A-Za-z][A-Za-z0-9_]{3,19}$")),
-            (UserInputType.Mobile, new Regex(@"^\d{5,15}$")),
-            (UserInputType.Email, new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$")),
-            (UserInputType.QQ, new Regex(@"^[1-9]\d{4,11}$"))
+            (UserInputType.Mobile, new Regex(@"^\+?\d{5,15}$")),
+            (UserInputType.Email, new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
         };
 
         private readonly SignInPage _page;
@@ -53,14 +51,38 @@ namespace SeldaLor.ViewModels
         private CancellationTokenSource _countdowns = new CancellationTokenSource();
         private TaskCompletionSource<DefaultResult> _tcs;
 
-        private bool _isGoBackVisible, _isLoading, _isNormalToggleReveal, _isToggleReveal, _isShowThirdLogins, _isComboOpen;
-        private bool _isUserBindable, _isUserProfileEnable, _isAgreementChecked, _isTipsEnable;
-        private bool _isEmailCodeBtnEnable = true, _isMobileCodeBtnEnable = true, _isMobileLoginCodeBtnEnable = true;
+        private bool _isGoBackVisible;
+        private bool _isLoading;
+        private bool _isNormalToggleReveal;
+        private bool _isToggleReveal;
+        private bool _isShowThirdLogins;
+        private bool _isComboOpen;
+        private bool _isUserBindable;
+        private bool _isUserProfileEnable;
+        private bool _isAgreementChecked;
+        private bool _isTipsEnable;
+        private bool _isEmailCodeBtnEnable = true;
+        private bool _isMobileCodeBtnEnable = true;
+        private bool _isMobileLoginCodeBtnEnable = true;
         private int _selectedIndex;
-        private string _account, _password, _signUpAccount, _signUpPassword, _guestAccount, _guestPassword, _errorTipsContent;
-        private string _bindEmailValue, _emailValidationCode, _bindPhoneValue, _mobileValidationCode, _mobilePhone, _mobileLoginValidationCode;
-        private string _emailCodeBtnContent = GetCodeText, _mobileCodeBtnContent = GetCodeText, _mobileLoginCodeBtnContent = GetCodeText;
-        private PasswordRevealMode _normalRevealMode = PasswordRevealMode.Hidden, _revealMode = PasswordRevealMode.Hidden;
+        private string _account;
+        private string _password;
+        private string _signUpAccount;
+        private string _signUpPassword;
+        private string _guestAccount;
+        private string _guestPassword;
+        private string _errorTipsContent;
+        private string _bindEmailValue;
+        private string _emailValidationCode;
+        private string _bindPhoneValue;
+        private string _mobileValidationCode;
+        private string _mobilePhone;
+        private string _mobileLoginValidationCode;
+        private string _emailCodeBtnContent = GetCodeText;
+        private string _mobileCodeBtnContent = GetCodeText;
+        private string _mobileLoginCodeBtnContent = GetCodeText;
+        private PasswordRevealMode _normalRevealMode = PasswordRevealMode.Hidden;
+        private PasswordRevealMode _revealMode = PasswordRevealMode.Hidden;
         private UiLanguageItem _selectedUiLanguage;
         private ThirdLoginInfo[] _thirdLogins;
         private ComboUser _selectedUser;
@@ -76,44 +98,225 @@ namespace SeldaLor.ViewModels
         /// </summary>
         internal Task Pending { get; private set; } = Task.CompletedTask;
 
-        public bool IsGoBackVisible { get => _isGoBackVisible; set => SetProperty(ref _isGoBackVisible, value); }
-        public bool IsLoading { get => _isLoading; set => SetProperty(ref _isLoading, value); }
-        public int SelectedIndex { get => _selectedIndex; set => SetProperty(ref _selectedIndex, value); }
-        public string Account { get => _account; set => SetProperty(ref _account, value); }
-        public string Password { get => _password; set => SetProperty(ref _password, value); }
-        public PasswordRevealMode NormalRevealMode { get => _normalRevealMode; set => SetProperty(ref _normalRevealMode, value); }
-        public bool IsNormalToggleReveal { get => _isNormalToggleReveal; set => SetProperty(ref _isNormalToggleReveal, value); }
-        public PasswordRevealMode RevealMode { get => _revealMode; set => SetProperty(ref _revealMode, value); }
-        public bool IsToggleReveal { get => _isToggleReveal; set => SetProperty(ref _isToggleReveal, value); }
-        public bool IsShowThirdLogins { get => _isShowThirdLogins; set => SetProperty(ref _isShowThirdLogins, value); }
-        public ThirdLoginInfo[] ThirdLogins { get => _thirdLogins; set => SetProperty(ref _thirdLogins, value); }
+        public bool IsGoBackVisible
+        {
+            get { return _isGoBackVisible; }
+            set { SetProperty(ref _isGoBackVisible, value); }
+        }
+
+        public bool IsLoading
+        {
+            get { return _isLoading; }
+            set { SetProperty(ref _isLoading, value); }
+        }
+
+        public int SelectedIndex
+        {
+            get { return _selectedIndex; }
+            set { SetProperty(ref _selectedIndex, value); }
+        }
+
+        public string Account
+        {
+            get { return _account; }
+            set { SetProperty(ref _account, value); }
+        }
+
+        public string Password
+        {
+            get { return _password; }
+            set { SetProperty(ref _password, value); }
+        }
+
+        public PasswordRevealMode NormalRevealMode
+        {
+            get { return _normalRevealMode; }
+            set { SetProperty(ref _normalRevealMode, value); }
+        }
+
+        public bool IsNormalToggleReveal
+        {
+            get { return _isNormalToggleReveal; }
+            set { SetProperty(ref _isNormalToggleReveal, value); }
+        }
+
+        public PasswordRevealMode RevealMode
+        {
+            get { return _revealMode; }
+            set { SetProperty(ref _revealMode, value); }
+        }
+
+        public bool IsToggleReveal
+        {
+            get { return _isToggleReveal; }
+            set { SetProperty(ref _isToggleReveal, value); }
+        }
+
+        public bool IsShowThirdLogins
+        {
+            get { return _isShowThirdLogins; }
+            set { SetProperty(ref _isShowThirdLogins, value); }
+        }
+
+        public ThirdLoginInfo[] ThirdLogins
+        {
+            get { return _thirdLogins; }
+            set { SetProperty(ref _thirdLogins, value); }
+        }
+
         public ObservableCollection<ComboUser> HistoryUsers { get; } = new ObservableCollection<ComboUser>();
-        public ComboUser SelectedUser { get => _selectedUser; set => SetProperty(ref _selectedUser, value); }
-        public bool IsComboOpen { get => _isComboOpen; set => SetProperty(ref _isComboOpen, value); }
-        public bool IsUserBindable { get => _isUserBindable; set => SetProperty(ref _isUserBindable, value); }
-        public bool IsUserProfileEnable { get => _isUserProfileEnable; set => SetProperty(ref _isUserProfileEnable, value); }
-        public string SignUpAccount { get => _signUpAccount; set => SetProperty(ref _signUpAccount, value); }
-        public string SignUpPassword { get => _signUpPassword; set => SetProperty(ref _signUpPassword, value); }
-        public bool IsAgreementChecked { get => _isAgreementChecked; set => SetProperty(ref _isAgreementChecked, value); }
-        public string GuestAccount { get => _guestAccount; set => SetProperty(ref _guestAccount, value); }
-        public string GuestPassword { get => _guestPassword; set => SetProperty(ref _guestPassword, value); }
-        public string BindEmailValue { get => _bindEmailValue; set => SetProperty(ref _bindEmailValue, value); }
-        public string EmailValidationCode { get => _emailValidationCode; set => SetProperty(ref _emailValidationCode, value); }
-        public string EmailCodeBtnContent { get => _emailCodeBtnContent; set => SetProperty(ref _emailCodeBtnContent, value); }
-        public bool IsEmailCodeBtnEnable { get => _isEmailCodeBtnEnable; set => SetProperty(ref _isEmailCodeBtnEnable, value); }
+
+        public ComboUser SelectedUser
+        {
+            get { return _selectedUser; }
+            set { SetProperty(ref _selectedUser, value); }
+        }
+
+        public bool IsComboOpen
+        {
+            get { return _isComboOpen; }
+            set { SetProperty(ref _isComboOpen, value); }
+        }
+
+        public bool IsUserBindable
+        {
+            get { return _isUserBindable; }
+            set { SetProperty(ref _isUserBindable, value); }
+        }
+
+        public bool IsUserProfileEnable
+        {
+            get { return _isUserProfileEnable; }
+            set { SetProperty(ref _isUserProfileEnable, value); }
+        }
+
+        public string SignUpAccount
+        {
+            get { return _signUpAccount; }
+            set { SetProperty(ref _signUpAccount, value); }
+        }
+
+        public string SignUpPassword
+        {
+            get { return _signUpPassword; }
+            set { SetProperty(ref _signUpPassword, value); }
+        }
+
+        public bool IsAgreementChecked
+        {
+            get { return _isAgreementChecked; }
+            set { SetProperty(ref _isAgreementChecked, value); }
+        }
+
+        public string GuestAccount
+        {
+            get { return _guestAccount; }
+            set { SetProperty(ref _guestAccount, value); }
+        }
+
+        public string GuestPassword
+        {
+            get { return _guestPassword; }
+            set { SetProperty(ref _guestPassword, value); }
+        }
+
+        public string BindEmailValue
+        {
+            get { return _bindEmailValue; }
+            set { SetProperty(ref _bindEmailValue, value); }
+        }
+
+        public string EmailValidationCode
+        {
+            get { return _emailValidationCode; }
+            set { SetProperty(ref _emailValidationCode, value); }
+        }
+
+        public string EmailCodeBtnContent
+        {
+            get { return _emailCodeBtnContent; }
+            set { SetProperty(ref _emailCodeBtnContent, value); }
+        }
+
+        public bool IsEmailCodeBtnEnable
+        {
+            get { return _isEmailCodeBtnEnable; }
+            set { SetProperty(ref _isEmailCodeBtnEnable, value); }
+        }
+
         public ObservableCollection<CountryCode> CountryCodeList { get; } = new ObservableCollection<CountryCode>();
-        public CountryCode SelectedCountryCode { get => _selectedCountryCode; set => SetProperty(ref _selectedCountryCode, value); }
-        public string BindPhoneValue { get => _bindPhoneValue; set => SetProperty(ref _bindPhoneValue, value); }
-        public string MobileValidationCode { get => _mobileValidationCode; set => SetProperty(ref _mobileValidationCode, value); }
-        public string MobileCodeBtnContent { get => _mobileCodeBtnContent; set => SetProperty(ref _mobileCodeBtnContent, value); }
-        public bool IsMobileCodeBtnEnable { get => _isMobileCodeBtnEnable; set => SetProperty(ref _isMobileCodeBtnEnable, value); }
-        public string MobilePhone { get => _mobilePhone; set => SetProperty(ref _mobilePhone, value); }
-        public string MobileLoginValidationCode { get => _mobileLoginValidationCode; set => SetProperty(ref _mobileLoginValidationCode, value); }
-        public string MobileLoginCodeBtnContent { get => _mobileLoginCodeBtnContent; set => SetProperty(ref _mobileLoginCodeBtnContent, value); }
-        public bool IsMobileLoginCodeBtnEnable { get => _isMobileLoginCodeBtnEnable; set => SetProperty(ref _isMobileLoginCodeBtnEnable, value); }
-        public bool IsTipsEnable { get => _isTipsEnable; set => SetProperty(ref _isTipsEnable, value); }
-        public string ErrorTipsContent { get => _errorTipsContent; set => SetProperty(ref _errorTipsContent, value); }
-        public string DisplaySdkVersion => $"SDK {typeof(SignInViewModel).Assembly.GetName().Version}";
+
+        public CountryCode SelectedCountryCode
+        {
+            get { return _selectedCountryCode; }
+            set { SetProperty(ref _selectedCountryCode, value); }
+        }
+
+        public string BindPhoneValue
+        {
+            get { return _bindPhoneValue; }
+            set { SetProperty(ref _bindPhoneValue, value); }
+        }
+
+        public string MobileValidationCode
+        {
+            get { return _mobileValidationCode; }
+            set { SetProperty(ref _mobileValidationCode, value); }
+        }
+
+        public string MobileCodeBtnContent
+        {
+            get { return _mobileCodeBtnContent; }
+            set { SetProperty(ref _mobileCodeBtnContent, value); }
+        }
+
+        public bool IsMobileCodeBtnEnable
+        {
+            get { return _isMobileCodeBtnEnable; }
+            set { SetProperty(ref _isMobileCodeBtnEnable, value); }
+        }
+
+        public string MobilePhone
+        {
+            get { return _mobilePhone; }
+            set { SetProperty(ref _mobilePhone, value); }
+        }
+
+        public string MobileLoginValidationCode
+        {
+            get { return _mobileLoginValidationCode; }
+            set { SetProperty(ref _mobileLoginValidationCode, value); }
+        }
+
+        public string MobileLoginCodeBtnContent
+        {
+            get { return _mobileLoginCodeBtnContent; }
+            set { SetProperty(ref _mobileLoginCodeBtnContent, value); }
+        }
+
+        public bool IsMobileLoginCodeBtnEnable
+        {
+            get { return _isMobileLoginCodeBtnEnable; }
+            set { SetProperty(ref _isMobileLoginCodeBtnEnable, value); }
+        }
+
+        public bool IsTipsEnable
+        {
+            get { return _isTipsEnable; }
+            set { SetProperty(ref _isTipsEnable, value); }
+        }
+
+        public string ErrorTipsContent
+        {
+            get { return _errorTipsContent; }
+            set { SetProperty(ref _errorTipsContent, value); }
+        }
+
+        public string DisplaySdkVersion
+        {
+            get { return $"SDK {typeof(SignInViewModel).Assembly.GetName().Version}"; }
+        }
+
         public ObservableCollection<UiLanguageItem> UiLanguageList { get; } = new ObservableCollection<UiLanguageItem>();
 
         /// <summary>
@@ -121,7 +324,7 @@ namespace SeldaLor.ViewModels
         /// </summary>
         public UiLanguageItem SelectedUiLanguage
         {
-            get => _selectedUiLanguage;
+            get { return _selectedUiLanguage; }
             set
             {
                 if (!SetProperty(ref _selectedUiLanguage, value) || value == null)
@@ -158,7 +361,8 @@ namespace SeldaLor.ViewModels
             {
                 UiLanguageList.Add(new UiLanguageItem { LanguageCode = code, LanguageName = new System.Globalization.CultureInfo(LanguageTag(code)).NativeName });
             }
-            SelectedUiLanguage = UiLanguageList.FirstOrDefault(item => ApplicationManagerClass.DisplayLanguage.StartsWith(LanguageTag(item.LanguageCode), StringComparison.OrdinalIgnoreCase))
+            SelectedUiLanguage = UiLanguageList.FirstOrDefault(item => string.Equals(ApplicationManagerClass.DisplayLanguage, LanguageTag(item.LanguageCode), StringComparison.OrdinalIgnoreCase))
+                ?? UiLanguageList.FirstOrDefault(item => ApplicationManagerClass.DisplayLanguage.StartsWith(LanguageTag(item.LanguageCode), StringComparison.OrdinalIgnoreCase))
                 ?? UiLanguageList.First();
         }
 
@@ -215,8 +419,8 @@ namespace SeldaLor.ViewModels
         }
 
         /// <summary>
-        /// Goes back to the game as the selected saved account, signing it in first unless it is the
-        /// signed-in user.
+        /// Signs the selected saved account in and goes back to the game; an account saved without a
+        /// password (made by mobile sign-in) is led to mobile sign-in instead.
         /// </summary>
         public void ContinueSignIn()
         {
@@ -226,9 +430,14 @@ namespace SeldaLor.ViewModels
                 ShowTips("Choose an account.");
                 return;
             }
+            if (string.IsNullOrEmpty(user.Password))
+            {
+                SelectedIndex = MobileLoginIndex;
+                return;
+            }
             Run(async () =>
             {
-                if (user.Id != UserManagerClass.UserInfo.Id && !await SignedInAsync(await _api.SignInAsync(user.Account, user.Password), user.Password))
+                if (!await SignedInAsync(await _api.SignInAsync(user.Account, user.Password), user.Password))
                 {
                     return;
                 }
@@ -564,9 +773,12 @@ namespace SeldaLor.ViewModels
             ApplicationData.Current.LocalSettings.Values[HistoryUsersKey] = JsonSerializer.Serialize(HistoryUsers.Select(user => new[] { user.Id, user.Account, user.Password ?? string.Empty }));
         }
 
+        /// <summary>
+        /// The number with the chosen country code before it, unless it was typed with one.
+        /// </summary>
         private string FullPhone(string number)
         {
-            return (SelectedCountryCode?.TelAreaCode ?? string.Empty) + number;
+            return number.StartsWith("+") ? number : (SelectedCountryCode?.TelAreaCode ?? string.Empty) + number;
         }
 
         private static string LanguageTag(MSAEnums.LanguageCode code)

@@ -2,9 +2,10 @@
 // It is no real service: all state is kept in memory and every answer is computed from the request.
 // Clients reach it through HTTP_PROXY, so only the path of a request is read, never its host.
 // Known app keys come from the setting AppKeys (comma-separated, default sample-app-key); the
-// account player1 / secret1 is there from the start. Codes for phones and e-mails are printed, not
-// sent. The Store side of a purchase answers unpaid: a transaction is paid only when its id is in
-// PaidTransactions, which nothing here fills.
+// account player1 / secret1 is there from the start. The setting AllowRegister (default true) says
+// whether sign-up is open. Codes for phones and e-mails are printed, not sent. The Store side of a
+// purchase answers unpaid: a transaction is paid only when its id is in PaidTransactions, which
+// nothing here fills.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -15,6 +16,7 @@ using System.Text;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
 namespace SeldaLor.Backend
@@ -52,19 +54,20 @@ namespace SeldaLor.Backend
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             var keys = (app.Configuration["AppKeys"] ?? "sample-app-key").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var allowRegister = app.Configuration.GetValue("AllowRegister", true);
             app.MapPost("/{**path}", async (HttpContext context, string path) =>
             {
                 var form = (await context.Request.ReadFormAsync()).ToDictionary(p => p.Key, p => p.Value.ToString());
                 Received.Enqueue((path, form));
                 lock (Gate)
                 {
-                    return path == "pay/notify" ? Notify(form) : Answer(keys, path, form, context.Connection.RemoteIpAddress?.ToString());
+                    return path == "pay/notify" ? Notify(form) : Answer(keys, allowRegister, path, form, context.Connection.RemoteIpAddress?.ToString());
                 }
             });
             return app;
         }
 
-        private static IResult Answer(string[] keys, string path, Dictionary<string, string> form, string ip)
+        private static IResult Answer(string[] keys, bool allowRegister, string path, Dictionary<string, string> form, string ip)
         {
             string Get(string name) => form.TryGetValue(name, out var value) ? value : string.Empty;
             Sessions.TryGetValue(Get("token"), out var session);
@@ -141,7 +144,7 @@ namespace SeldaLor.Backend
                     user = Users.FirstOrDefault(u => u.Account == Get("account"));
                     return user == null ? Refuse(404, "Unknown account.") : Value(user.Mobile == null && user.Email == null);
                 case "user/allowregister":
-                    return Value(true);
+                    return Value(allowRegister);
                 case "rating/review":
                     return Reviews.Add(appKey + "/" + Get("userid")) ? Results.Ok() : Refuse(409, "Already reviewed.");
                 case "rating/isreviewed":

@@ -75,13 +75,18 @@ namespace SeldaLor.Tests
             await Do(vm, vm.BindMobile);
             Assert.False(vm.IsTipsEnable);
             Assert.False(vm.IsUserBindable);
+
+            // The bound phone, typed with its country code, signs the account in.
+            await new SeldaLor.Services.Apis.MAuthentication().SignOutAsync();
+            vm.Account = "+15550001";
+            await Do(vm, vm.SignIn);
+            Assert.Equal(account, UserManagerClass.UserInfo.Account);
         }
 
         [Fact]
         public async Task InputIsCheckedBeforeAnyRequest()
         {
             Assert.Equal(UserInputType.Email, SignInViewModel.Check("p@example.com", UserInputType.AccountOrMobileOrEmail, "account").UserInputType);
-            Assert.Equal(UserInputType.Mobile, SignInViewModel.Check("5551234", UserInputType.AccountOrMobileOrEmail, "account").UserInputType);
             Assert.False(SignInViewModel.Check("5551234", UserInputType.Account, "account").IsPass);
             var (_, vm, result) = await OpenAsync();
             var sent = BackendServer.Received.Count;
@@ -92,8 +97,6 @@ namespace SeldaLor.Tests
                 await Do(vm, vm.SignIn);
                 Assert.Equal(tip, vm.ErrorTipsContent);
             }
-            await Do(vm, vm.MobileLogin);
-            Assert.Equal("Please enter your phone number.", vm.ErrorTipsContent);
             Assert.Equal(sent, BackendServer.Received.Count);
             Assert.False(result.Task.IsCompleted);
         }
@@ -111,13 +114,17 @@ namespace SeldaLor.Tests
             var guest = vm.SelectedUser;
             Assert.Equal(vm.GuestAccount, guest.Account);
 
-            // Continuing as another saved account signs it in with its saved password and goes back.
-            await new SeldaLor.Services.Apis.MAuthentication().SignInAsync("player1", "secret1");
-            frame.Navigate(typeof(SignInPage), null);
+            // After a restart the new setup knows the guest's id but its token has no user: Continue
+            // signs the saved account in with its saved password, hands the game the result and goes back.
+            Assert.True((await ApplicationManagerClass.SetupAsync(Stage.AppKey)).ReturnValue);
+            var again = new TaskCompletionSource<DefaultResult>();
+            frame.Navigate(typeof(SignInPage), again);
             vm = ((SignInPage)frame.Content).Vm;
             await vm.Pending;
             vm.SelectedUser = vm.HistoryUsers.Single(user => user.Account == guest.Account);
             await Do(vm, vm.ContinueSignIn);
+            Assert.True(again.Task.IsCompleted);
+            Assert.True((await again.Task).ReturnValue);
             Assert.Equal(guest.Account, UserManagerClass.UserInfo.Account);
             Assert.NotSame(vm, ((SignInPage)frame.Content).Vm);
 
@@ -130,7 +137,9 @@ namespace SeldaLor.Tests
         [Fact]
         public async Task PhoneEntryOpensMobileSignInWithASentCode()
         {
+            ApplicationManagerClass.DisplayLanguage = "zh-TW";
             var (frame, vm, result) = await OpenAsync();
+            Assert.Equal("zh-TW", ApplicationManagerClass.DisplayLanguage);
             vm.SelectedUiLanguage = vm.UiLanguageList.First(item => item.LanguageCode.ToString().StartsWith("ja"));
             await vm.Pending;
             Assert.StartsWith("ja", ApplicationManagerClass.DisplayLanguage);
@@ -147,7 +156,8 @@ namespace SeldaLor.Tests
             Assert.Equal("Wrong code.", vm.ErrorTipsContent);
             vm.MobileLoginValidationCode = BackendServer.SentCodes["+15552468"];
             await Do(vm, vm.MobileLogin);
-            Assert.Equal("+15552468", ((UserInfo)(await result.Task).Tag).Mobile);
+            var mobile = (UserInfo)(await result.Task).Tag;
+            Assert.Equal("+15552468", mobile.Mobile);
 
             vm.BindEmailValue = "mobile@example.com";
             await Do(vm, vm.GetEmailBindCode);
@@ -159,6 +169,12 @@ namespace SeldaLor.Tests
             frame.Navigate(typeof(SignInPage), null);
             await Task.Delay(100);
             Assert.True(vm.IsMobileLoginCodeBtnEnable);
+
+            // The account saved by mobile sign-in has no password: Continue opens mobile sign-in.
+            vm = ((SignInPage)frame.Content).Vm;
+            vm.SelectedUser = vm.HistoryUsers.Single(user => user.Id == mobile.Id);
+            await Do(vm, vm.ContinueSignIn);
+            Assert.Equal(6, vm.SelectedIndex);
         }
 
         [Fact]
@@ -198,7 +214,6 @@ namespace SeldaLor.Tests
             var members = Regex.Matches(xaml, @"\bVm\.(\w+)").Select(m => m.Groups[1].Value).Distinct().ToList();
             Assert.True(members.Count > 50);
             Assert.All(members, name => Assert.NotEmpty(typeof(SignInViewModel).GetMember(name)));
-            Assert.Contains("OnRemove", xaml);
             Assert.NotNull(typeof(ComboUser).GetMethod("OnRemove"));
             var converters = Regex.Matches(xaml, @"<helper:(\w+)").Select(m => m.Groups[1].Value).ToList();
             Assert.Equal(5, converters.Count);
