@@ -128,7 +128,7 @@ namespace SeldaLor.ViewModels
         /// </summary>
         internal void OnNavigationStarting(WebView sender, WebViewNavigationStartingEventArgs args)
         {
-            if (args.Uri.ToString() != Url)
+            if (args.Uri.AbsoluteUri != Url)
             {
                 return;
             }

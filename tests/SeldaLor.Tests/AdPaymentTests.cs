@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -8,6 +9,7 @@ using SeldaLor.Models;
 using SeldaLor.Services.Apis;
 using SeldaLor.Services.Core.Transport;
 using SeldaLor.ViewModels;
+using Windows.Storage;
 using Windows.UI.Xaml.Controls;
 using Xunit;
 
@@ -15,6 +17,8 @@ namespace SeldaLor.Tests
 {
     public class AdPaymentTests
     {
+        private static string Packages => Path.GetDirectoryName(Path.GetDirectoryName(ApplicationData.Current.LocalFolder.Path));
+
         [Fact]
         public async Task AdCallsReturnTheBackendsAnswer()
         {
@@ -28,7 +32,20 @@ namespace SeldaLor.Tests
             Assert.Equal(404, (await api.ReportShowAdAsync("place-1", "ad-2", "res-ad-2")).ErrorCode);
             Assert.True((await api.ReportClickAdAsync("place-1", "ad-1", ad.Element("Pfn").Value, "res-ad-1", "http://exit.example")).ReturnValue);
             Assert.Equal("0", BackendServer.Received.Last(r => r.Path == "ad/click").Form["installed"]);
+            Directory.CreateDirectory(Path.Combine(Packages, ad.Element("Pfn").Value, "LocalState"));
+            await api.ReportClickAdAsync("place-1", "ad-1", ad.Element("Pfn").Value, "res-ad-1", "http://exit.example");
+            Assert.Equal("1", BackendServer.Received.Last(r => r.Path == "ad/click").Form["installed"]);
             Assert.Equal(404, (await api.ReportClickAdAsync("place-9", "ad-1", "pfn", "res-ad-1", "")).ErrorCode);
+        }
+
+        [Fact]
+        public async Task AdTaskFindsTheAppsFolderBesideThisApp()
+        {
+            await Stage.ReadyAsync();
+            var id = Guid.NewGuid();
+            Directory.CreateDirectory(Path.Combine(Packages, id.ToString("B").ToUpper(), "LocalState"));
+            Assert.True(new MAdTsk("task-1", id.ToString()).Check());
+            Assert.False(new MAdTsk("task-2", "Sample.Game_absent").Check());
         }
 
         [Fact]
@@ -41,7 +58,7 @@ namespace SeldaLor.Tests
             var tcs = new TaskCompletionSource<DefaultResult>();
             var loaded = false;
             var events = new System.Collections.Generic.List<Method>();
-            vm.Init(webView, new GameAdRequestCommand { AdUnitId = "place-1", ChannelId = "channel-1", AdType = AdType.Reward, Tag = "level2", IsTest = true }, tcs, () => loaded = true, e => events.Add(e.Method));
+            vm.Init(webView, new GameAdRequestCommand { AdUnitId = "place-1", ChannelId = "channel-1", AdType = AdType.Reward, Tag = "boss fight", IsTest = true }, tcs, () => loaded = true, e => events.Add(e.Method));
             var query = new Uri(vm.Url).Query.TrimStart('?').Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1]));
             var signed = new[] { "advertplace_key", "google_channel_id", "ad_type", "ad_tag", "token" }.ToDictionary(k => k, k => query[k]);
             Assert.Equal("reward", query["ad_type"]);

@@ -40,7 +40,7 @@ namespace SeldaLor.Services.Apis
         /// <summary>
         /// Walks two levels up from the app's LocalFolder path and probes pfn as a sibling there.
         /// For a LocalFolder of X\Packages\App\LocalState, user becomes X\Packages\, and the +1
-        /// keeps the trailing backslash.
+        /// keeps the trailing separator (a backslash on Windows).
         /// </summary>
         internal bool DetectInstall(string pfn)
         {
@@ -51,8 +51,8 @@ namespace SeldaLor.Services.Apis
                     return false;
                 }
                 string localFoldr = ApplicationData.Current.LocalFolder.Path;
-                string supLocalFolder = localFoldr.Substring(0, localFoldr.LastIndexOf("\\", StringComparison.Ordinal));
-                string user = supLocalFolder.Substring(0, supLocalFolder.LastIndexOf("\\", StringComparison.Ordinal) + 1);
+                string supLocalFolder = localFoldr.Substring(0, localFoldr.LastIndexOf(Path.DirectorySeparatorChar));
+                string user = supLocalFolder.Substring(0, supLocalFolder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 Directory.GetDirectories(user + pfn);
                 return true;
             }
