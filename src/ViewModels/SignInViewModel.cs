@@ -3,8 +3,8 @@
  * sign up, guest, bind e-mail, bind phone and mobile sign-in. A successful sign-in of any kind
  * saves the account, completes the TaskCompletionSource the page was navigated to with, and shows
  * the saved-accounts pivot, where Continue signs the chosen account in and goes back to the game,
- * and the bind links show while the account has neither phone nor e-mail. Backend calls run through Run, which keeps the loading
- * flag and Pending, and turn a refusal into the error tip.
+ * and the bind links show while the account has neither phone nor e-mail. Backend calls run
+ * through Run, which keeps the loading flag and Pending, and turn a refusal into the error tip.
  */
 using System;
 using System.Collections.ObjectModel;
