@@ -329,7 +329,7 @@ namespace SeldaLor
                 var DevKey = AppInfo.Config.AppsFlyerConfig.DevKey;
                 var configuration = new Models.AppsFlyerConfig
                 {
-                    Timestamp = AppInfo?.Client?.Utc ?? DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
+                    Timestamp = AppInfo?.Client?.Utc ?? DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
                     Ip = AppInfo?.Client?.Ip ?? string.Empty,
                     Lang = Utilities.DeviceInfo.Info.UiLanguage,
                     Ua = "Universal Client Store",

@@ -94,9 +94,9 @@ namespace SeldaLor.ViewModels
             ControlHorizontalAlignment = options.HorizontalAlignment;
             ControlVerticalAlignment = options.VerticalAlignment;
 
-            // The values are inserted without escaping, and the doubles use the current culture. A
-            // width of 320.5 under a comma-decimal culture therefore appears as "320,5".
-            Url = $"{adSenseUri}/MgGoogleAd.html?width={options.Width}&height={options.Height}&data_ad_slot={adSlot}&data_ad_client={adClient}";
+            // The slot and client are escaped, and the doubles use the invariant culture, so a width
+            // of 320.5 appears as "320.5" under a comma-decimal culture too.
+            Url = FormattableString.Invariant($"{adSenseUri}/MgGoogleAd.html?width={options.Width}&height={options.Height}&data_ad_slot={Uri.EscapeDataString(adSlot)}&data_ad_client={Uri.EscapeDataString(adClient)}");
         }
     }
 }

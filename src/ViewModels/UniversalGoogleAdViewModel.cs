@@ -61,6 +61,7 @@ namespace SeldaLor.ViewModels
 
             if (string.IsNullOrEmpty(Api.AppInfo.Token.Id))
             {
+                Close(ErrorHandler.MakeErrorResult(100));
                 return;
             }
 
