@@ -39,8 +39,8 @@ namespace SeldaLor.Services.Apis
 
         /// <summary>
         /// Walks two levels up from the app's LocalFolder path and probes pfn as a sibling there.
-        /// For a LocalFolder of X\Packages\App\LocalState, user becomes X\Packages\, and the +1
-        /// keeps the trailing separator (a backslash on Windows).
+        /// For a LocalFolder of X\Packages\App\LocalState, packagesFolder becomes X\Packages\, and
+        /// the +1 keeps the trailing separator (a backslash on Windows).
         /// </summary>
         internal bool DetectInstall(string pfn)
         {
@@ -50,10 +50,10 @@ namespace SeldaLor.Services.Apis
                 {
                     return false;
                 }
-                string localFoldr = ApplicationData.Current.LocalFolder.Path;
-                string supLocalFolder = localFoldr.Substring(0, localFoldr.LastIndexOf(Path.DirectorySeparatorChar));
-                string user = supLocalFolder.Substring(0, supLocalFolder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                Directory.GetDirectories(user + pfn);
+                string localFolder = ApplicationData.Current.LocalFolder.Path;
+                string appFolder = localFolder.Substring(0, localFolder.LastIndexOf(Path.DirectorySeparatorChar));
+                string packagesFolder = appFolder.Substring(0, appFolder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                Directory.GetDirectories(packagesFolder + pfn);
                 return true;
             }
             catch (UnauthorizedAccessException)

@@ -33,40 +33,40 @@ namespace SeldaLor.Services.Apis
             // Template 5 is always tried first. A GUID identifier is rewritten in braces form and
             // uppercased, so 1a2b...-... becomes {1A2B...}, and then tries templates 1 and 2
             // before 3 and 4; any other identifier tries 3 and 4 before 1 and 2.
-            int[] paths;
-            string resUrl = Pfn;
-            if (Guid.TryParse(Pfn, out Guid gid))
+            int[] templates;
+            string folderName = Pfn;
+            if (Guid.TryParse(Pfn, out Guid guid))
             {
-                resUrl = gid.ToString("B").ToUpper();
-                paths = new int[] { 5, 1, 2, 3, 4 };
+                folderName = guid.ToString("B").ToUpper();
+                templates = new int[] { 5, 1, 2, 3, 4 };
             }
             else
             {
-                paths = new int[] { 5, 3, 4, 1, 2 };
+                templates = new int[] { 5, 3, 4, 1, 2 };
             }
 
             bool isAppInstall = false;
 
             // Each case overwrites isAppInstall, so the loop must stop on the first true; going on
             // would let a later miss reset it to false.
-            foreach (var path in paths)
+            foreach (var template in templates)
             {
-                switch (path)
+                switch (template)
                 {
                     case 1:
-                        isAppInstall = DetectCore(Wp8Local, resUrl);
+                        isAppInstall = DetectCore(Wp8Local, folderName);
                         break;
                     case 2:
-                        isAppInstall = DetectCore(Wp8SdCard, resUrl);
+                        isAppInstall = DetectCore(Wp8SdCard, folderName);
                         break;
                     case 3:
-                        isAppInstall = DetectCore(Wp81Local, resUrl);
+                        isAppInstall = DetectCore(Wp81Local, folderName);
                         break;
                     case 4:
-                        isAppInstall = DetectCore(Wp81SdCard, resUrl);
+                        isAppInstall = DetectCore(Wp81SdCard, folderName);
                         break;
                     case 5:
-                        isAppInstall = DetectCore(Info.Win10Local, resUrl);
+                        isAppInstall = DetectCore(Info.Win10Local, folderName);
                         break;
                     default:
                         break;
@@ -81,15 +81,15 @@ namespace SeldaLor.Services.Apis
         }
 
         /// <summary>
-        /// Substitutes url for {0} in the template and lists subdirectories.
+        /// Substitutes folderName for {0} in the template and lists subdirectories.
         /// UnauthorizedAccessException means the folder exists but is off-limits, so it counts as
         /// found, while any other exception counts as absent.
         /// </summary>
-        private static bool DetectCore(string path, string url)
+        private static bool DetectCore(string template, string folderName)
         {
             try
             {
-                Directory.GetDirectories(string.Format(path, url));
+                Directory.GetDirectories(string.Format(template, folderName));
                 return true;
             }
             catch (UnauthorizedAccessException)
