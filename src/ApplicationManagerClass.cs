@@ -73,8 +73,7 @@ namespace SeldaLor
                 var value = settings.Values["Counter"];
                 if (value is int)
                 {
-                    var _value = (int)value;
-                    _counter = _value;
+                    _counter = (int)value;
                 }
             }
         }
@@ -325,8 +324,8 @@ namespace SeldaLor
             if (AppInfo?.Config?.AppsFlyerConfig == null || !AppInfo.Config.AppsFlyerConfig.Open) return;
             try
             {
-                var AppId = AppInfo.Config.AppsFlyerConfig.AppId;
-                var DevKey = AppInfo.Config.AppsFlyerConfig.DevKey;
+                var appId = AppInfo.Config.AppsFlyerConfig.AppId;
+                var devKey = AppInfo.Config.AppsFlyerConfig.DevKey;
                 var configuration = new Models.AppsFlyerConfig
                 {
                     Timestamp = AppInfo?.Client?.Utc ?? DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
@@ -348,7 +347,7 @@ namespace SeldaLor
                     configuration.Referrer = ApplicationManagerClass.Cid;
                 }
                 MInitialization api = new MInitialization();
-                await api.InitializeAppsFlyerAsync(AppId, DevKey, configuration).ConfigureAwait(false);
+                await api.InitializeAppsFlyerAsync(appId, devKey, configuration).ConfigureAwait(false);
             }
             catch
             {
@@ -367,21 +366,21 @@ namespace SeldaLor
             var result = await api.InitLanguageAsync().ConfigureAwait(false);
             if (result.ReturnValue)
             {
-                var arrays = result.Tag as IList<Models.ThirdLoginItem>;
-                if (arrays != null)
+                var items = result.Tag as IList<Models.ThirdLoginItem>;
+                if (items != null)
                 {
-                    foreach (var arr in arrays)
+                    foreach (var item in items)
                     {
                         // Only the entry with id "Phone" is marked as a mobile provider.
-                        var isFacebookTemplate = (arr.Id == "Phone") ? true : false;
+                        var isMobileProvider = item.Id == "Phone";
                         Models.ThirdLoginInfo info = new Models.ThirdLoginInfo
                         {
-                            Id = arr.Id,
-                            IsMobileProvider = isFacebookTemplate,
-                            Icon = arr.Icon,
-                            IsUsed = arr.Used,
-                            Width = arr.Width,
-                            Height = arr.Height
+                            Id = item.Id,
+                            IsMobileProvider = isMobileProvider,
+                            Icon = item.Icon,
+                            IsUsed = item.Used,
+                            Width = item.Width,
+                            Height = item.Height
                         };
                         loginList.Add(info);
                     }
