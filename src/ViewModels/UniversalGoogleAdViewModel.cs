@@ -90,9 +90,7 @@ namespace SeldaLor.ViewModels
                 urlParameters.Add("test", "on");
             }
 
-            var url = BuildUrl(urlParameters);
-
-            Url = url;
+            Url = BuildUrl(urlParameters);
         }
 
         /// <summary>
@@ -116,8 +114,7 @@ namespace SeldaLor.ViewModels
 
             builder.Append("_=");
 
-            var res = DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture);
-            builder.Append(res);
+            builder.Append(DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture));
 
             return builder.ToString();
         }
