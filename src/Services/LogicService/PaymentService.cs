@@ -165,7 +165,7 @@ namespace SeldaLor.Services.LogicService
                         string assetId;
                         if (transport.Parameters.TryGetValue("assetid", out assetId))
                         {
-                            var asset = UserInfo.AssetsList?.FirstOrDefault(t => t.Id == assetId);
+                            var asset = UserInfo.AssetsList?.FirstOrDefault(item => item.Id == assetId);
                             if (asset != null)
                             {
                                 UserInfo.AssetsList.Remove(asset);
